@@ -218,6 +218,7 @@ namespace Microsoft.Applications.Telemetry.Server
         internal static void SetupBeaconPerfCounters()
         {
             /* TM is initialized. Let's launch System Listener. */
+            BeaconSystemListener?.Dispose();
             BeaconSystemListener = new SystemListener(null);
 
             // This is a comma-separated list. Entries are not trimmed: "a, b" yields "a" and " b",

@@ -1,0 +1,29 @@
+namespace Example
+{
+    using System;
+    using Microsoft.Applications.Telemetry.Constants;
+    using Microsoft.Applications.Telemetry.DataModels;
+    using Microsoft.Applications.Telemetry.Server;
+
+    /// <summary>Logs two events to the collector, as a service using the library does.</summary>
+    public static class Program
+    {
+        /// <summary>Runs the example.</summary>
+        public static void Main()
+        {
+            var events = LogManager.GetTelemetryEvents();
+            events.RecordsSent += (sender, count) => Console.WriteLine($"Sent {count} record(s).");
+            events.RecordsDropped += (sender, count) => Console.WriteLine($"Dropped {count} record(s): is the collector running?");
+
+            var logger = LogManager.Initialize("example-tenant-token");
+            LogManager.SetContext("UserId", "user-42", PiiType.Identity);
+            LogManager.SemanticContext.SetContext("Environment", "example");
+
+            logger.LogEvent(new Record { Name = "RequestStarted" });
+            logger.LogEvent(new Record { Name = "RequestCompleted", Properties = { ["DurationMs"] = 42 } });
+
+            LogManager.Flush();
+            LogManager.FlushAndTearDown();
+        }
+    }
+}

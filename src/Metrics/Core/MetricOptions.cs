@@ -1,0 +1,11 @@
+namespace Microsoft.Applications.Telemetry.Metrics.Core
+{
+    using System.Collections.Generic;
+
+    /// <summary>How a metric is aggregated.</summary>
+    public class MetricOptions
+    {
+        /// <summary>Gets or sets the names of the dimensions the metric is aggregated by; null means all that are logged with it.</summary>
+        public IList<string> Dimensions { get; set; }
+    }
+}

@@ -1,0 +1,24 @@
+namespace Microsoft.Applications.Telemetry
+{
+    using System.Collections.Concurrent;
+    using Microsoft.Applications.Telemetry.DataModels;
+    using Microsoft.Applications.Telemetry.External;
+
+    /// <summary>Context values that go on every record of every logger.</summary>
+    internal sealed class SemanticContext : ISemanticContext
+    {
+        private readonly ConcurrentDictionary<string, string> values = new ConcurrentDictionary<string, string>();
+
+        /// <summary>Sets a context value.</summary>
+        public void SetContext(string key, string value) => this.values[key] = value;
+
+        /// <summary>Adds the values to a record that does not already hold their keys.</summary>
+        public void AddTo(Record record)
+        {
+            foreach (var pair in this.values)
+            {
+                record.Properties.TryAdd(pair.Key, pair.Value);
+            }
+        }
+    }
+}

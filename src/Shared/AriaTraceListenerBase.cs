@@ -1,0 +1,111 @@
+namespace Microsoft.Applications.Telemetry.Shared
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Diagnostics;
+    using Microsoft.Applications.Telemetry.DataModels;
+    using Microsoft.Applications.Telemetry.Events;
+    using Microsoft.Applications.Telemetry.Settings;
+
+    /// <summary>Trace listener that sends traces as records through a telemetry manager of its own.</summary>
+    public abstract class AriaTraceListenerBase : TraceListener
+    {
+        private readonly TelemetryManagerSettings settings;
+        private readonly TelemetryManager telemetryManager;
+        private readonly string traceEventName;
+        private readonly bool splitTracesByLevel;
+        private readonly Dictionary<TraceEventType, List<string>> heldTraces = new Dictionary<TraceEventType, List<string>>();
+
+        /// <summary>Initializes a new instance of the <see cref="AriaTraceListenerBase"/> class.</summary>
+        protected AriaTraceListenerBase(TelemetryManagerSettingsBuilder settingsBuilder, SourceLevels defaultFilteringLevel, string traceEventName, bool splitTracesByLevel)
+        {
+            this.settings = settingsBuilder.Build();
+            this.telemetryManager = new TelemetryManager(this.settings, new TelemetryManagerEvents());
+            this.traceEventName = traceEventName;
+            this.splitTracesByLevel = splitTracesByLevel;
+            this.SetTraceLevel(defaultFilteringLevel);
+        }
+
+        /// <summary>Replaces the filtering level: traces below it are dropped.</summary>
+        public void SetTraceLevel(SourceLevels level) => this.Filter = new EventTypeFilter(level);
+
+        /// <inheritdoc/>
+        public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType, int id, string message) => this.Report(eventCache, source, eventType, id, message);
+
+        /// <inheritdoc/>
+        public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType, int id, string format, params object[] args) => this.Report(eventCache, source, eventType, id, args == null ? format : string.Format(format, args));
+
+        /// <inheritdoc/>
+        public override void Write(string message) => this.Report(null, string.Empty, TraceEventType.Verbose, 0, message);
+
+        /// <inheritdoc/>
+        public override void WriteLine(string message) => this.Report(null, string.Empty, TraceEventType.Verbose, 0, message);
+
+        /// <summary>Sends the traces held per level, one record each, and uploads.</summary>
+        public override void Flush()
+        {
+            var folded = new List<Record>();
+            lock (this.heldTraces)
+            {
+                foreach (var pair in this.heldTraces)
+                {
+                    var record = this.NewRecord(pair.Key, "Messages", pair.Value);
+                    record.Properties["Count"] = pair.Value.Count;
+                    folded.Add(record);
+                }
+
+                this.heldTraces.Clear();
+            }
+
+            this.telemetryManager.SendRecords(folded);
+            this.telemetryManager.Flush();
+        }
+
+        /// <summary>Flushes and stops the listener's manager.</summary>
+        public override void Close() => this.Dispose();
+
+        /// <inheritdoc/>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                this.Flush();
+                this.telemetryManager.Dispose();
+            }
+
+            base.Dispose(disposing);
+        }
+
+        private Record NewRecord(TraceEventType level, string key, object value)
+        {
+            var record = new Record { Name = this.traceEventName, TenantToken = this.settings.TenantToken, Source = this.settings.Source, Timestamp = DateTime.UtcNow };
+            record.Properties["Level"] = level.ToString();
+            record.Properties[key] = value;
+            return record;
+        }
+
+        private void Report(TraceEventCache eventCache, string source, TraceEventType eventType, int id, string message)
+        {
+            if (this.Filter != null && !this.Filter.ShouldTrace(eventCache, source, eventType, id, message, null, null, null))
+            {
+                return;
+            }
+
+            if (!this.splitTracesByLevel)
+            {
+                this.telemetryManager.SendRecord(this.NewRecord(eventType, "Message", message));
+                return;
+            }
+
+            lock (this.heldTraces)
+            {
+                if (!this.heldTraces.TryGetValue(eventType, out var messages))
+                {
+                    this.heldTraces[eventType] = messages = new List<string>();
+                }
+
+                messages.Add(message);
+            }
+        }
+    }
+}

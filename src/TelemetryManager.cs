@@ -1,0 +1,125 @@
+namespace Microsoft.Applications.Telemetry
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Net.Http;
+    using System.Net.Http.Headers;
+    using System.Text;
+    using System.Text.Json;
+    using System.Text.Json.Serialization;
+    using System.Threading;
+    using Microsoft.Applications.Telemetry.DataModels;
+    using Microsoft.Applications.Telemetry.Events;
+    using Microsoft.Applications.Telemetry.External;
+    using Microsoft.Applications.Telemetry.Settings;
+
+    /// <summary>Queues records and uploads them to the collector as JSON packets over HTTP.</summary>
+    internal sealed class TelemetryManager : ITelemetryManager
+    {
+        /// <summary>How often the queue is uploaded.</summary>
+        internal static readonly TimeSpan UploadInterval = TimeSpan.FromSeconds(5);
+
+        private static readonly HttpClient Client = new HttpClient();
+
+        private static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions(JsonSerializerDefaults.Web)
+        {
+            Converters = { new JsonStringEnumConverter() },
+        };
+
+        private readonly TelemetryManagerSettings settings;
+        private readonly TelemetryManagerEvents events;
+        private readonly bool onePacketMode;
+        private readonly object uploadSync = new object();
+        private readonly Timer timer;
+        private List<Record> queue = new List<Record>();
+
+        /// <summary>Initializes a new instance of the <see cref="TelemetryManager"/> class.</summary>
+        public TelemetryManager(TelemetryManagerSettings settings, TelemetryManagerEvents events, bool onePacketMode = false)
+        {
+            this.settings = settings;
+            this.events = events;
+            this.onePacketMode = onePacketMode;
+            if (!onePacketMode)
+            {
+                this.timer = new Timer(_ => this.Flush(), null, UploadInterval, UploadInterval);
+            }
+        }
+
+        /// <summary>Queues a record, or sends it at once in one-packet mode.</summary>
+        public void SendRecord(Record record)
+        {
+            if (this.onePacketMode)
+            {
+                this.Upload(new List<Record> { record });
+                return;
+            }
+
+            lock (this.uploadSync)
+            {
+                this.queue.Add(record);
+            }
+        }
+
+        /// <summary>Sends records.</summary>
+        public void SendRecords(IEnumerable<Record> records)
+        {
+            foreach (var record in records)
+            {
+                this.SendRecord(record);
+            }
+        }
+
+        /// <summary>Uploads the queue now.</summary>
+        public void Flush()
+        {
+            List<Record> records;
+            lock (this.uploadSync)
+            {
+                records = this.queue;
+                this.queue = new List<Record>();
+            }
+
+            this.Upload(records);
+        }
+
+        /// <summary>Stops the timer.</summary>
+        public void Dispose() => this.timer?.Dispose();
+
+        private void Upload(List<Record> records)
+        {
+            if (records.Count == 0)
+            {
+                return;
+            }
+
+            var sent = false;
+            try
+            {
+                var packet = JsonSerializer.Serialize(new { this.settings.Identifiers, Records = records }, JsonOptions);
+                using var request = new HttpRequestMessage(HttpMethod.Post, this.settings.CollectorUri);
+                request.Content = new StringContent(packet, Encoding.UTF8, "application/json");
+                var credentials = this.settings.AuthenticationSettings;
+                if (credentials != null)
+                {
+                    var pair = Encoding.UTF8.GetBytes(credentials.TenantName + ":" + credentials.TenantKey);
+                    request.Headers.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(pair));
+                }
+
+                using var response = Client.Send(request);
+                sent = response.IsSuccessStatusCode;
+            }
+            catch (Exception)
+            {
+            }
+
+            if (sent)
+            {
+                this.events?.OnRecordsSent(records.Count);
+            }
+            else
+            {
+                this.events?.OnRecordsDropped(records.Count);
+            }
+        }
+    }
+}
