@@ -10,13 +10,9 @@ namespace Microsoft.Applications.Telemetry
     /// <summary>Loggers, context and metrics behind <c>LogManager</c>.</summary>
     internal static class InternalLogManager
     {
-        private static readonly object MetricsSync = new object();
-
-        /// <summary>The logger that Initialize or GetLogger last returned on this thread.</summary>
+        /// <summary>The logger last returned on this thread.</summary>
         [ThreadStatic]
         internal static Logger ThreadLogger;
-
-        private static MetricsAggregator metricsAggregator;
 
         /// <summary>Gets the context shared by every logger.</summary>
         public static SemanticContext SemanticContext { get; } = new SemanticContext();
@@ -24,7 +20,7 @@ namespace Microsoft.Applications.Telemetry
         /// <summary>Gets the process's metrics aggregator builder.</summary>
         public static MetricsAggregatorBuilder MetricsAggregatorBuilder { get; } = new MetricsAggregatorBuilder();
 
-        /// <summary>Gets a new logger and makes it the calling thread's logger.</summary>
+        /// <summary>Gets a new logger, now the thread's logger.</summary>
         public static ILogger GetLogger(string tenantToken, string source)
         {
             var token = tenantToken ?? StaticTelemetryManager.GetImmutableTelemetryManagerSettings()?.TenantToken;
@@ -44,21 +40,13 @@ namespace Microsoft.Applications.Telemetry
             }
         }
 
-        /// <summary>Resets the aggregators and starts aggregating at the interval.</summary>
-        public static void ConfigureMetricsAggregators(TimeSpan interval, int mergeFactor, MetricOptions defaultMetricOptions)
-        {
-            lock (MetricsSync)
-            {
-                metricsAggregator?.Dispose();
-                MetricsAggregatorBuilder.Reset(defaultMetricOptions);
-                metricsAggregator = new MetricsAggregator(MetricsAggregatorBuilder, interval, mergeFactor);
-            }
-        }
+        /// <summary>Resets the aggregators and starts aggregating.</summary>
+        public static void ConfigureMetricsAggregators(TimeSpan interval, int mergeFactor, MetricOptions defaultMetricOptions) => MetricsAggregatorBuilder.Configure(interval, mergeFactor, defaultMetricOptions);
 
-        /// <summary>Aggregates a metric value, or sends it as its own record when the metric has no aggregator.</summary>
+        /// <summary>Aggregates a value, or sends it as a record when its metric has no aggregator.</summary>
         public static void LogMetric(ILogger logger, string name, double value, IDictionary<string, string> dimensions)
         {
-            if (metricsAggregator?.TryAdd(logger, name, value, dimensions) == true)
+            if (MetricsAggregatorBuilder.TryAdd(logger, name, value, dimensions))
             {
                 return;
             }

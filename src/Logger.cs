@@ -7,18 +7,9 @@ namespace Microsoft.Applications.Telemetry
     using Microsoft.Applications.Telemetry.External;
 
     /// <summary>Logger for one tenant token and source, with its own context.</summary>
-    internal sealed class Logger : ILogger
+    internal sealed class Logger(string tenantToken, string source) : ILogger
     {
-        private readonly string tenantToken;
-        private readonly string source;
         private readonly Dictionary<string, (object Value, PiiType PiiKind)> context = new Dictionary<string, (object Value, PiiType PiiKind)>();
-
-        /// <summary>Initializes a new instance of the <see cref="Logger"/> class.</summary>
-        public Logger(string tenantToken, string source)
-        {
-            this.tenantToken = tenantToken;
-            this.source = source;
-        }
 
         /// <summary>Sets a context value that goes on every later record.</summary>
         public void SetContext(string key, object value, PiiType piiKind)
@@ -29,11 +20,11 @@ namespace Microsoft.Applications.Telemetry
             }
         }
 
-        /// <summary>Sends a record with this logger's token, source and context, and the shared context.</summary>
+        /// <summary>Sends a record with this logger's token, source and context.</summary>
         public void LogEvent(Record record)
         {
-            record.TenantToken = this.tenantToken;
-            record.Source = this.source;
+            record.TenantToken = tenantToken;
+            record.Source = source;
             if (record.Timestamp == default)
             {
                 record.Timestamp = DateTime.UtcNow;

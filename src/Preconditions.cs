@@ -5,7 +5,7 @@ namespace Microsoft.Applications.Telemetry
     /// <summary>Argument checks.</summary>
     internal static class Preconditions
     {
-        /// <summary>Throws <see cref="ArgumentNullException"/> when the value is null.</summary>
+        /// <summary>Throws ArgumentNullException when the value is null.</summary>
         public static void IsNotNull(object value, string name)
         {
             if (value == null)

@@ -12,7 +12,7 @@ namespace Microsoft.Applications.Telemetry
         /// <summary>Sets a context value.</summary>
         public void SetContext(string key, string value) => this.values[key] = value;
 
-        /// <summary>Adds the values to a record that does not already hold their keys.</summary>
+        /// <summary>Adds the values whose keys the record lacks.</summary>
         public void AddTo(Record record)
         {
             foreach (var pair in this.values)

@@ -29,10 +29,10 @@ namespace Microsoft.Applications.Telemetry
             }
         }
 
-        /// <summary>Sends one record; it is dropped when there is no manager.</summary>
+        /// <summary>Sends a record, or drops it when there is no manager.</summary>
         public static void SendRecord(Record record) => instance?.SendRecord(record);
 
-        /// <summary>Sends records; they are dropped when there is no manager.</summary>
+        /// <summary>Sends records, or drops them when there is no manager.</summary>
         public static void SendRecords(IEnumerable<Record> records) => instance?.SendRecords(records);
 
         /// <summary>Uploads the held records now.</summary>
@@ -44,7 +44,7 @@ namespace Microsoft.Applications.Telemetry
         /// <summary>Gets the process's events.</summary>
         public static TelemetryEvents GetTelemetryEvents() => Events;
 
-        /// <summary>Flushes and disposes the manager, then makes a one-packet manager or, with DropRecords, none.</summary>
+        /// <summary>Flushes and disposes the manager, then makes a one-packet one or, with DropRecords, none.</summary>
         public static void FlushAndDispose(BehaviorAfterDispose behaviorAfterDispose)
         {
             lock (Sync)
@@ -60,7 +60,7 @@ namespace Microsoft.Applications.Telemetry
         /// <summary>Gets the settings of the manager.</summary>
         public static TelemetryManagerSettings GetImmutableTelemetryManagerSettings() => settings;
 
-        /// <summary>Creates the performance counter category when it does not exist.</summary>
+        /// <summary>Creates the counter category when it does not exist.</summary>
         public static void InstallPerformanceCounterCategory(string categoryName)
         {
             if (!PerformanceCounterCategory.Exists(categoryName))
@@ -72,7 +72,7 @@ namespace Microsoft.Applications.Telemetry
         /// <summary>Gets the manager.</summary>
         public static ITelemetryManager GetInstanceForDependencyInjection() => instance;
 
-        /// <summary>Disposes the manager without flushing and forgets manager and settings.</summary>
+        /// <summary>Disposes the manager unflushed and forgets it and its settings.</summary>
         public static void BackToUninitialized()
         {
             lock (Sync)

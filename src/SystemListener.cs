@@ -7,18 +7,14 @@ namespace Microsoft.Applications.Telemetry.Server
     using Microsoft.Applications.Telemetry.DataModels;
     using Microsoft.Applications.Telemetry.External;
 
-    /// <summary>Sends health beacons: every cadence, one record with the values of the monitored performance counters.</summary>
-    internal sealed class SystemListener : IDisposable
+    /// <summary>Sends a health beacon, the values of the performance counters, every cadence, through the manager given or, if null, the process's.</summary>
+    internal sealed class SystemListener(ITelemetryManager telemetryManager) : IDisposable
     {
-        private readonly ITelemetryManager telemetryManager;
         private List<string> paths;
         private PerformanceCounter[] counters;
         private Timer timer;
 
-        /// <summary>Initializes a new instance of the <see cref="SystemListener"/> class.</summary>
-        public SystemListener(ITelemetryManager telemetryManager) => this.telemetryManager = telemetryManager;
-
-        /// <summary>Starts sending a beacon of the counters every cadence.</summary>
+        /// <summary>Sends a beacon of the counters, each \Category(Instance)\Counter or \Category\Counter, every cadence.</summary>
         public void MonitorPerfCounters(List<string> counterPaths, TimeSpan cadence)
         {
             this.paths = counterPaths;
@@ -31,22 +27,8 @@ namespace Microsoft.Applications.Telemetry.Server
 
         private static PerformanceCounter Open(string path)
         {
-            var parts = path.Split('\\');
-            if (parts.Length != 3 || parts[0].Length != 0)
-            {
-                throw new FormatException("Not a counter path: " + path);
-            }
-
-            var category = parts[1];
-            var instance = string.Empty;
-            var open = category.IndexOf('(');
-            if (open > 0 && category.EndsWith(')'))
-            {
-                instance = category[(open + 1)..^1];
-                category = category[..open];
-            }
-
-            return new PerformanceCounter(category, parts[2], instance, true);
+            var parts = path.Split('\\', '(', ')');
+            return parts.Length == 5 ? new PerformanceCounter(parts[1], parts[4], parts[2], true) : new PerformanceCounter(parts[1], parts[2], string.Empty, true);
         }
 
         private void SendBeacon()
@@ -66,7 +48,7 @@ namespace Microsoft.Applications.Telemetry.Server
                 }
             }
 
-            (this.telemetryManager ?? StaticTelemetryManager.GetInstanceForDependencyInjection())?.SendRecord(record);
+            (telemetryManager ?? StaticTelemetryManager.GetInstanceForDependencyInjection())?.SendRecord(record);
         }
     }
 }

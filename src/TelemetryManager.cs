@@ -13,36 +13,26 @@ namespace Microsoft.Applications.Telemetry
     using Microsoft.Applications.Telemetry.External;
     using Microsoft.Applications.Telemetry.Settings;
 
-    /// <summary>Queues records and uploads them to the collector as JSON packets over HTTP.</summary>
+    /// <summary>Queues records and uploads them as JSON packets over HTTP.</summary>
     internal sealed class TelemetryManager : ITelemetryManager
     {
-        /// <summary>How often the queue is uploaded.</summary>
-        internal static readonly TimeSpan UploadInterval = TimeSpan.FromSeconds(5);
-
+        private static readonly TimeSpan UploadInterval = TimeSpan.FromSeconds(5);
         private static readonly HttpClient Client = new HttpClient();
-
-        private static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions(JsonSerializerDefaults.Web)
-        {
-            Converters = { new JsonStringEnumConverter() },
-        };
-
+        private static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions(JsonSerializerDefaults.Web) { Converters = { new JsonStringEnumConverter() } };
         private readonly TelemetryManagerSettings settings;
         private readonly TelemetryManagerEvents events;
         private readonly bool onePacketMode;
-        private readonly object uploadSync = new object();
+        private readonly object sync = new object();
         private readonly Timer timer;
         private List<Record> queue = new List<Record>();
 
-        /// <summary>Initializes a new instance of the <see cref="TelemetryManager"/> class.</summary>
+        /// <summary>Makes a manager; in one-packet mode each record is sent at once and there is no timer.</summary>
         public TelemetryManager(TelemetryManagerSettings settings, TelemetryManagerEvents events, bool onePacketMode = false)
         {
             this.settings = settings;
             this.events = events;
             this.onePacketMode = onePacketMode;
-            if (!onePacketMode)
-            {
-                this.timer = new Timer(_ => this.Flush(), null, UploadInterval, UploadInterval);
-            }
+            this.timer = onePacketMode ? null : new Timer(_ => this.Flush(), null, UploadInterval, UploadInterval);
         }
 
         /// <summary>Queues a record, or sends it at once in one-packet mode.</summary>
@@ -54,7 +44,7 @@ namespace Microsoft.Applications.Telemetry
                 return;
             }
 
-            lock (this.uploadSync)
+            lock (this.sync)
             {
                 this.queue.Add(record);
             }
@@ -73,10 +63,9 @@ namespace Microsoft.Applications.Telemetry
         public void Flush()
         {
             List<Record> records;
-            lock (this.uploadSync)
+            lock (this.sync)
             {
-                records = this.queue;
-                this.queue = new List<Record>();
+                (records, this.queue) = (this.queue, new List<Record>());
             }
 
             this.Upload(records);
@@ -96,8 +85,7 @@ namespace Microsoft.Applications.Telemetry
             try
             {
                 var packet = JsonSerializer.Serialize(new { this.settings.Identifiers, Records = records }, JsonOptions);
-                using var request = new HttpRequestMessage(HttpMethod.Post, this.settings.CollectorUri);
-                request.Content = new StringContent(packet, Encoding.UTF8, "application/json");
+                using var request = new HttpRequestMessage(HttpMethod.Post, this.settings.CollectorUri) { Content = new StringContent(packet, Encoding.UTF8, "application/json") };
                 var credentials = this.settings.AuthenticationSettings;
                 if (credentials != null)
                 {
@@ -110,16 +98,10 @@ namespace Microsoft.Applications.Telemetry
             }
             catch (Exception)
             {
+                // The caller never sees the failure; the records are reported dropped.
             }
 
-            if (sent)
-            {
-                this.events?.OnRecordsSent(records.Count);
-            }
-            else
-            {
-                this.events?.OnRecordsDropped(records.Count);
-            }
+            this.events.OnUploaded(sent, records.Count);
         }
     }
 }

@@ -16,9 +16,8 @@ namespace Tests
             ServerTelemetryManager.AdvancedInitialize(this.Builder(true, "\\Processor(0)\\% Processor Time,\\Missing\\Counter"));
 
             var beacon = WaitForRecords(this.Token, 2, "Beacon")[1];
-            var counters = beacon.GetProperty("properties").EnumerateObject().Select(p => p.Name);
-            Assert.Equal(ServerTelemetryManager.DefaultPerfCounters.Append("\\Processor(0)\\% Processor Time"), counters);
-            Assert.True(double.Parse(Property(beacon, "\\Memory\\Available MBytes")) > 0);
+            Assert.Equal(ServerTelemetryManager.DefaultPerfCounters.Append("\\Processor(0)\\% Processor Time"), beacon.GetProperty("properties").EnumerateObject().Select(p => p.Name));
+            Assert.True(double.Parse(Get(beacon, "\\Memory\\Available MBytes")) > 0);
         }
 
         [Fact]
@@ -26,17 +25,17 @@ namespace Tests
         {
             ServerTelemetryManager.AdvancedInitialize(this.Builder(true, null));
             WaitForRecords(this.Token, 1, "Beacon");
-
             TestSupport.MoveTelemetryBackToUninitialized();
             ServerTelemetryManager.AdvancedInitialize(this.Builder(false, null));
-            Assert.Null(ServerTelemetryManager.BeaconSystemListener);
             var before = RecordsOf(this.Token).Count;
             Thread.Sleep(1000);
             LogManager.Flush();
+
+            Assert.Null(ServerTelemetryManager.BeaconSystemListener);
             Assert.Equal(before, RecordsOf(this.Token).Count);
         }
 
-        private TelemetryManagerSettingsBuilder Builder(bool enableBeacons, string additionalCounters) => new TelemetryManagerSettingsBuilder("Beacons", this.Token, null, null, null)
+        private TelemetryManagerSettingsBuilder Builder(bool enableBeacons, string additionalCounters) => new(null, this.Token, null, null, null)
         {
             EnableBeacons = enableBeacons,
             AdditionalPerformanceCounters = additionalCounters,

@@ -3,14 +3,12 @@ namespace Tests
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using System.Net;
-    using System.Net.Sockets;
-    using System.Text;
     using Microsoft.Applications.Telemetry.Constants;
     using Microsoft.Applications.Telemetry.External;
     using Microsoft.Applications.Telemetry.Server;
     using Microsoft.Applications.Telemetry.Settings;
     using Xunit;
+    using static Microsoft.Applications.Telemetry.Server.LogManager;
     using Record = Microsoft.Applications.Telemetry.DataModels.Record;
 
     /// <summary>The logging jobs of LogManager.</summary>
@@ -19,130 +17,102 @@ namespace Tests
         [Fact]
         public void InitializedLoggerRecordIsUploadedAtTheIntervalWithTokenSourceAndIdentifiers()
         {
-            LogManager.Initialize(this.Token).LogEvent(new Record { Name = "Started" });
+            Initialize(this.Token).LogEvent(new Record { Name = "Started" });
 
             var record = WaitForRecords(this.Token, 1, flush: false).Single();
-            Assert.Equal(("Started", this.Token), (NameOf(record), record.GetProperty("source").GetString()));
+            Assert.Equal("Started" + this.Token, Get(record, "name") + Get(record, "source"));
             Assert.True(DateTime.UtcNow - record.GetProperty("timestamp").GetDateTime() < TimeSpan.FromMinutes(1));
-            Assert.Equal("Telemetry.Server", PacketOf(this.Token).Body.GetProperty("identifiers").GetProperty("LibraryName").GetString());
+            Assert.Contains("\"LibraryName\":\"Telemetry.Server\"", PacketOf(this.Token).Body.ToString());
         }
 
         [Fact]
         public void LoggersUseTheirTokenAndSourceOrTheDefaultsAndTheConfiguredCredentials()
         {
-            var configuration = new LogConfiguration { Authentication = new AuthenticationConfiguration { AuthenticationSettings = new AuthenticationSettings("tenant", "key") } };
-            LogManager.Initialize(this.Token, configuration);
-            LogManager.GetLogger(this.Token + "-other", "OtherSource").LogEvent(new Record());
-            LogManager.GetLogger().LogEvent(new Record());
-            LogManager.Flush();
+            Initialize(this.Token, new LogConfiguration { Authentication = new AuthenticationConfiguration { AuthenticationSettings = new AuthenticationSettings("tenant", "key") } });
+            GetLogger(this.Token + "-other", "Other").LogEvent(new Record());
+            GetLogger().LogEvent(new Record());
+            Flush();
 
-            Assert.Equal("OtherSource", RecordsOf(this.Token + "-other").Single().GetProperty("source").GetString());
-            Assert.Equal(this.Token, RecordsOf(this.Token).Single().GetProperty("source").GetString());
-            Assert.Equal("Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("tenant:key")), PacketOf(this.Token).Authorization);
+            Assert.Equal("Other", Get(RecordsOf(this.Token + "-other").Single(), "source"));
+            Assert.Equal(this.Token, Get(RecordsOf(this.Token).Single(), "source"));
+            Assert.Equal("Basic dGVuYW50OmtleQ==", PacketOf(this.Token).Authorization);
         }
 
         [Fact]
         public void ContextGoesOnTheThreadLoggersRecordsAndSemanticContextOnEveryLoggers()
         {
-            var id = Guid.NewGuid();
-            var first = LogManager.Initialize(this.Token);
-            LogManager.SetContext("Text", "value", PiiType.Identity);
-            LogManager.SetContext("Long", 5L);
-            LogManager.SetContext("Double", 1.5);
-            LogManager.SetContext("Bool", true);
-            LogManager.SetContext("When", new DateTime(2026, 1, 2, 3, 4, 5, DateTimeKind.Utc));
-            LogManager.SetContext("Id", id);
-            LogManager.SetContext(new Dictionary<string, string> { ["Map"] = "yes" });
-            var second = LogManager.GetLogger(this.Token, "Second");
-            LogManager.SemanticContext.SetContext("Shared", "all");
+            var first = Initialize(this.Token);
+            SetContext("Text", "value", PiiType.Identity);
+            SetContext("Long", 5L);
+            SetContext("Double", 1.5);
+            SetContext("Bool", true);
+            SetContext("When", new DateTime(2026, 1, 2, 3, 4, 5, DateTimeKind.Utc));
+            SetContext("Id", Guid.Empty);
+            SetContext(new Dictionary<string, string> { ["Map"] = "yes" });
+            var second = GetLogger(this.Token, "Second");
+            SemanticContext.SetContext("Shared", "all");
             second.Dispose();
-            LogManager.SetContext("Late", "nowhere");
-            first.LogEvent(new Record { Name = "First" });
-            second.LogEvent(new Record { Name = "Second" });
-            LogManager.Flush();
+            SetContext("Late", "nowhere");
+            first.LogEvent(new Record());
+            second.LogEvent(new Record());
+            Flush();
 
-            var records = RecordsOf(this.Token).ToDictionary(NameOf, r => string.Join(",", r.GetProperty("properties").EnumerateObject().Select(p => p.Name + "=" + p.Value)));
-            Assert.Equal($"Text=value,Long=5,Double=1.5,Bool=True,When=2026-01-02T03:04:05Z,Id={id},Map=yes,Shared=all", records["First"]);
-            Assert.Equal("Shared=all", records["Second"]);
-            Assert.Equal("Identity", RecordsOf(this.Token)[0].GetProperty("piiKinds").GetProperty("Text").GetString());
+            var records = RecordsOf(this.Token);
+            Assert.Equal(
+                new[] { "\"Text\":\"value\",\"Long\":5,\"Double\":1.5,\"Bool\":true,\"When\":\"2026-01-02T03:04:05Z\",\"Id\":\"00000000-0000-0000-0000-000000000000\",\"Map\":\"yes\",\"Shared\":\"all\"", "\"Shared\":\"all\"" },
+                records.Select(r => string.Join(",", r.GetProperty("properties").EnumerateObject())));
+            Assert.Contains("\"Text\":\"Identity\"", records[0].ToString());
         }
 
         [Fact]
         public void FlushAndTearDownSendsHeldRecordsThenOnePacketModeOrDrops()
         {
-            var logger = LogManager.Initialize(this.Token);
+            var logger = Initialize(this.Token);
             logger.LogEvent(new Record { Name = "Held" });
-            LogManager.FlushAndTearDown();
+            FlushAndTearDown();
             logger.LogEvent(new Record { Name = "AtOnce" });
-            Assert.Equal(new[] { "Held", "AtOnce" }, RecordsOf(this.Token).Select(NameOf));
-
-            LogManager.FlushAndTearDown(BehaviorAfterDispose.DropRecords);
+            FlushAndTearDown(BehaviorAfterDispose.DropRecords);
             logger.LogEvent(new Record { Name = "Dropped" });
-            LogManager.Flush();
-            Assert.Equal(2, RecordsOf(this.Token).Count);
+            Flush();
+
+            Assert.Equal(new[] { "Held", "AtOnce" }, RecordsOf(this.Token).Select(r => Get(r, "name")));
         }
 
         [Fact]
         public void EventsTellSentRecordsAndRecordsDroppedByAnUnreachableCollector()
         {
             int sent = 0, dropped = 0;
-            EventHandler<int> onSent = (sender, count) => sent += count, onDropped = (sender, count) => dropped += count;
-            LogManager.GetTelemetryEvents().RecordsSent += onSent;
-            LogManager.GetTelemetryEvents().RecordsDropped += onDropped;
-            try
-            {
-                LogManager.Initialize(this.Token).LogEvent(new Record());
-                LogManager.Flush();
-                Assert.Equal((1, 0), (sent, dropped));
+            GetTelemetryEvents().RecordsSent += (sender, count) => sent += count;
+            GetTelemetryEvents().RecordsDropped += (sender, count) => dropped += count;
+            Initialize(this.Token).LogEvent(new Record());
+            Flush();
+            TestSupport.MoveTelemetryBackToUninitialized();
+            ServerTelemetryManager.AdvancedInitialize(new TelemetryManagerSettingsBuilder(null, this.Token, null, new Uri("http://localhost:1/"), null) { EnableBeacons = false });
+            GetLogger().LogEvent(new Record());
+            Flush();
 
-                TestSupport.MoveTelemetryBackToUninitialized();
-                var closed = new TcpListener(IPAddress.Loopback, 0);
-                closed.Start();
-                closed.Stop();
-                var unreachable = new Uri($"http://localhost:{((IPEndPoint)closed.LocalEndpoint).Port}/");
-                ServerTelemetryManager.AdvancedInitialize(new TelemetryManagerSettingsBuilder("Source", this.Token, null, unreachable, null) { EnableBeacons = false });
-                LogManager.GetLogger().LogEvent(new Record());
-                LogManager.Flush();
-                Assert.Equal((1, 1), (sent, dropped));
-            }
-            finally
-            {
-                LogManager.GetTelemetryEvents().RecordsSent -= onSent;
-                LogManager.GetTelemetryEvents().RecordsDropped -= onDropped;
-            }
+            Assert.Equal((1, 1), (sent, dropped));
         }
 
         [Fact]
-        public void MovingBackToUninitializedDropsPendingRecordsAndForgetsTheManager()
+        public void UninitializingDropsPendingRecordsAndAdvancedInitializeKeepsLibraryIdentifiers()
         {
-            var logger = LogManager.Initialize(this.Token);
+            var logger = Initialize(this.Token);
 #pragma warning disable CS0612
-            var manager = LogManager.GetTelemetryManagerForBackwardCompatibility();
-            manager.SendRecord(new Record { Name = "Direct", TenantToken = this.Token });
-            manager.Flush();
+            GetTelemetryManagerForBackwardCompatibility().SendRecord(new Record { Name = "Direct", TenantToken = this.Token });
+            Flush();
             logger.LogEvent(new Record { Name = "Pending" });
             TestSupport.MoveTelemetryBackToUninitialized();
-            Assert.Null(LogManager.GetTelemetryManagerForBackwardCompatibility());
+            Assert.Null(GetTelemetryManagerForBackwardCompatibility());
 #pragma warning restore CS0612
-            LogManager.Flush();
-            Assert.Equal(new[] { "Direct" }, RecordsOf(this.Token).Select(NameOf));
-
-            LogManager.Initialize(this.Token + "-new").LogEvent(new Record());
-            LogManager.Flush();
-            Assert.Single(RecordsOf(this.Token + "-new"));
-        }
-
-        [Fact]
-        public void AdvancedInitializeKeepsLibraryIdentifiersOverTheCallersAndRejectsNull()
-        {
-            Assert.Equal("settingsBuilder", Assert.Throws<ArgumentNullException>(() => ServerTelemetryManager.AdvancedInitialize(null)).ParamName);
+            Assert.Throws<ArgumentNullException>("settingsBuilder", () => ServerTelemetryManager.AdvancedInitialize(null));
             var identifiers = new Dictionary<string, string> { ["LibraryName"] = "Spoofed", ["Service"] = "Checkout" };
-            ServerTelemetryManager.AdvancedInitialize(new TelemetryManagerSettingsBuilder("Source", this.Token, null, null, identifiers) { EnableBeacons = false });
-            LogManager.GetLogger().LogEvent(new Record());
-            LogManager.Flush();
+            ServerTelemetryManager.AdvancedInitialize(new TelemetryManagerSettingsBuilder(null, this.Token + "-new", null, null, identifiers) { EnableBeacons = false });
+            GetLogger().LogEvent(new Record());
+            Flush();
 
-            var sent = PacketOf(this.Token).Body.GetProperty("identifiers");
-            Assert.Equal(("Telemetry.Server", "Checkout"), (sent.GetProperty("LibraryName").GetString(), sent.GetProperty("Service").GetString()));
+            Assert.Equal("Direct", Get(RecordsOf(this.Token).Single(), "name"));
+            Assert.Contains("{\"LibraryName\":\"Telemetry.Server\",\"LibraryVersion\":\"1.0.0.0\",\"Service\":\"Checkout\"}", PacketOf(this.Token + "-new").Body.ToString());
         }
     }
 }

@@ -1,5 +1,6 @@
 namespace Tests
 {
+    using System;
     using System.Diagnostics;
     using System.Linq;
     using Microsoft.Applications.Telemetry.Server;
@@ -11,8 +12,7 @@ namespace Tests
         [Fact]
         public void TracesAtOrAboveTheFilteringLevelReachTheCollector()
         {
-            using var listener = new AriaTraceListener("Trace", this.Token, collectorUri: CollectorUri);
-            Trace.Listeners.Add(listener);
+            using var listener = this.Listen(SourceLevels.Warning, false);
             Trace.TraceError("error");
             Trace.TraceWarning("warning {0}", 2);
             Trace.TraceInformation("information");
@@ -22,15 +22,13 @@ namespace Tests
             Trace.Flush();
             Trace.Listeners.Remove(listener);
 
-            Assert.Equal(new[] { "Error:error", "Warning:warning 2", "Information:information" }, this.Traces("Message"));
-            Assert.All(RecordsOf(this.Token), r => Assert.Equal(("Trace", "Ast_Trace_Source"), (NameOf(r), r.GetProperty("source").GetString())));
+            Assert.Equal(new[] { "Trace Ast_Trace_Source Error error", "Trace Ast_Trace_Source Warning warning 2", "Trace Ast_Trace_Source Information information" }, this.Traces("Message"));
         }
 
         [Fact]
         public void SplitTracesAreFoldedIntoOneRecordPerLevelAtFlush()
         {
-            using var listener = new AriaTraceListener("Trace", this.Token, SourceLevels.Information, CollectorUri, true);
-            Trace.Listeners.Add(listener);
+            using var listener = this.Listen(SourceLevels.Information, true);
             Trace.TraceError("first");
             Trace.TraceInformation("note");
             Trace.TraceError("second");
@@ -39,10 +37,16 @@ namespace Tests
             Trace.Flush();
             Trace.Listeners.Remove(listener);
 
-            Assert.Equal(new[] { "Error:2", "Information:1" }, this.Traces("Count").Order());
-            Assert.Equal("[\"first\",\"second\"]", Property(RecordsOf(this.Token).Single(r => Property(r, "Level") == "Error"), "Messages"));
+            Assert.Equal(new[] { "Trace Ast_Trace_Source Error 2 [\"first\",\"second\"]", "Trace Ast_Trace_Source Information 1 [\"note\"]" }, this.Traces("Count", "Messages").Order());
         }
 
-        private string[] Traces(string key) => RecordsOf(this.Token).Select(r => Property(r, "Level") + ":" + Property(r, key)).ToArray();
+        private AriaTraceListener Listen(SourceLevels level, bool split)
+        {
+            var listener = new AriaTraceListener("Trace", this.Token, level, new Uri("http://localhost:5100/"), split);
+            Trace.Listeners.Add(listener);
+            return listener;
+        }
+
+        private string[] Traces(params string[] keys) => RecordsOf(this.Token).Select(r => string.Join(" ", new[] { "name", "source", "Level" }.Concat(keys).Select(key => Get(r, key)))).ToArray();
     }
 }

@@ -4,7 +4,7 @@ namespace Microsoft.Applications.Telemetry.External
     using System.Collections.Generic;
     using Microsoft.Applications.Telemetry.DataModels;
 
-    /// <summary>Logs records for one tenant token and source; disposing it ends it as its thread's logger.</summary>
+    /// <summary>Logs records; disposing it ends it as its thread's logger.</summary>
     public interface ILogger : IDisposable
     {
         /// <summary>Logs a record.</summary>

@@ -8,7 +8,7 @@ namespace Microsoft.Applications.Telemetry.External
         /// <summary>Gets or sets the authentication configuration.</summary>
         public AuthenticationConfiguration Authentication { get; set; }
 
-        /// <summary>Gets a telemetry manager settings builder for this configuration; the tenant token is also the source.</summary>
+        /// <summary>Gets a settings builder; the tenant token is also the source.</summary>
         public TelemetryManagerSettingsBuilder GetTMBuilderFromConfig() => new TelemetryManagerSettingsBuilder(this.Authentication.TenantToken, this.Authentication.TenantToken, this.Authentication.AuthenticationSettings, null, null);
     }
 }

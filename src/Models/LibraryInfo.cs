@@ -5,7 +5,7 @@ namespace Microsoft.Applications.Telemetry.Models
     /// <summary>The library's own identity.</summary>
     public static class LibraryInfo
     {
-        /// <summary>Gets the library's identifiers: its assembly's name and version.</summary>
+        /// <summary>Gets the assembly's name and version.</summary>
         public static Dictionary<string, string> ToIdentifiers()
         {
             var name = typeof(LibraryInfo).Assembly.GetName();

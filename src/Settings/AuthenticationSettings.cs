@@ -1,19 +1,12 @@
 namespace Microsoft.Applications.Telemetry.Settings
 {
     /// <summary>Credentials that authenticate uploads to the collector.</summary>
-    public class AuthenticationSettings
+    public class AuthenticationSettings(string tenantName, string tenantKey)
     {
-        /// <summary>Initializes a new instance of the <see cref="AuthenticationSettings"/> class.</summary>
-        public AuthenticationSettings(string tenantName, string tenantKey)
-        {
-            this.TenantName = tenantName;
-            this.TenantKey = tenantKey;
-        }
-
         /// <summary>Gets the tenant's name.</summary>
-        public string TenantName { get; }
+        public string TenantName { get; } = tenantName;
 
         /// <summary>Gets the tenant's key.</summary>
-        public string TenantKey { get; }
+        public string TenantKey { get; } = tenantKey;
     }
 }

@@ -3,7 +3,7 @@ namespace Microsoft.Applications.Telemetry.Settings
     using System;
     using System.Collections.Generic;
 
-    /// <summary>Read-only settings of a telemetry manager, made by <see cref="TelemetryManagerSettingsBuilder"/>.</summary>
+    /// <summary>Read-only settings of a telemetry manager.</summary>
     public class TelemetryManagerSettings
     {
         /// <summary>The collector used when none is given.</summary>
@@ -28,13 +28,13 @@ namespace Microsoft.Applications.Telemetry.Settings
         /// <summary>Gets the identifiers sent with every packet.</summary>
         public IReadOnlyDictionary<string, string> Identifiers { get; internal init; }
 
-        /// <summary>Gets a value indicating whether health beacons are sent.</summary>
+        /// <summary>Gets a value indicating whether beacons are sent.</summary>
         public bool EnableBeacons { get; internal init; }
 
-        /// <summary>Gets the comma-separated performance counters the beacons add to the defaults.</summary>
+        /// <summary>Gets comma-separated counters the beacons add.</summary>
         public string AdditionalPerformanceCounters { get; internal init; }
 
-        /// <summary>Gets how often the beacons read the performance counters.</summary>
+        /// <summary>Gets how often beacons are sent.</summary>
         public TimeSpan DefaultPerformanceCounterCadence { get; internal init; }
     }
 }

@@ -7,7 +7,7 @@ namespace Microsoft.Applications.Telemetry.Shared
     using Microsoft.Applications.Telemetry.Events;
     using Microsoft.Applications.Telemetry.Settings;
 
-    /// <summary>Trace listener that sends traces as records through a telemetry manager of its own.</summary>
+    /// <summary>Sends traces as records through a telemetry manager of its own.</summary>
     public abstract class AriaTraceListenerBase : TraceListener
     {
         private readonly TelemetryManagerSettings settings;
@@ -16,7 +16,7 @@ namespace Microsoft.Applications.Telemetry.Shared
         private readonly bool splitTracesByLevel;
         private readonly Dictionary<TraceEventType, List<string>> heldTraces = new Dictionary<TraceEventType, List<string>>();
 
-        /// <summary>Initializes a new instance of the <see cref="AriaTraceListenerBase"/> class.</summary>
+        /// <summary>Makes a listener; traces below the level are dropped.</summary>
         protected AriaTraceListenerBase(TelemetryManagerSettingsBuilder settingsBuilder, SourceLevels defaultFilteringLevel, string traceEventName, bool splitTracesByLevel)
         {
             this.settings = settingsBuilder.Build();
@@ -30,34 +30,32 @@ namespace Microsoft.Applications.Telemetry.Shared
         public void SetTraceLevel(SourceLevels level) => this.Filter = new EventTypeFilter(level);
 
         /// <inheritdoc/>
-        public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType, int id, string message) => this.Report(eventCache, source, eventType, id, message);
+        public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType, int id, string message) => this.Report(eventType, message);
 
         /// <inheritdoc/>
-        public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType, int id, string format, params object[] args) => this.Report(eventCache, source, eventType, id, args == null ? format : string.Format(format, args));
+        public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType, int id, string format, params object[] args) => this.Report(eventType, args == null ? format : string.Format(format, args));
 
         /// <inheritdoc/>
-        public override void Write(string message) => this.Report(null, string.Empty, TraceEventType.Verbose, 0, message);
+        public override void Write(string message) => this.Report(TraceEventType.Verbose, message);
 
         /// <inheritdoc/>
-        public override void WriteLine(string message) => this.Report(null, string.Empty, TraceEventType.Verbose, 0, message);
+        public override void WriteLine(string message) => this.Report(TraceEventType.Verbose, message);
 
-        /// <summary>Sends the traces held per level, one record each, and uploads.</summary>
+        /// <summary>Sends the held traces, a record per level with count and messages, and uploads.</summary>
         public override void Flush()
         {
-            var folded = new List<Record>();
             lock (this.heldTraces)
             {
                 foreach (var pair in this.heldTraces)
                 {
                     var record = this.NewRecord(pair.Key, "Messages", pair.Value);
                     record.Properties["Count"] = pair.Value.Count;
-                    folded.Add(record);
+                    this.telemetryManager.SendRecord(record);
                 }
 
                 this.heldTraces.Clear();
             }
 
-            this.telemetryManager.SendRecords(folded);
             this.telemetryManager.Flush();
         }
 
@@ -84,9 +82,9 @@ namespace Microsoft.Applications.Telemetry.Shared
             return record;
         }
 
-        private void Report(TraceEventCache eventCache, string source, TraceEventType eventType, int id, string message)
+        private void Report(TraceEventType eventType, string message)
         {
-            if (this.Filter != null && !this.Filter.ShouldTrace(eventCache, source, eventType, id, message, null, null, null))
+            if (!this.Filter.ShouldTrace(null, null, eventType, 0, message, null, null, null))
             {
                 return;
             }

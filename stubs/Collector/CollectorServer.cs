@@ -1,5 +1,5 @@
 // Stand-in for the telemetry collector service, which can't be had here: an HTTP server on this
-// machine that accepts each upload, answers success, and hands the packet on.
+// machine that accepts each upload, answers success, and hands on or prints the packet.
 namespace Collector
 {
     using System;
@@ -13,13 +13,20 @@ namespace Collector
         private readonly HttpListener listener = new HttpListener();
         private readonly Action<string, string> onPacket;
 
-        /// <summary>Initializes a new instance of the <see cref="CollectorServer"/> class and starts listening.</summary>
+        /// <summary>Starts listening.</summary>
         public CollectorServer(string prefix, Action<string, string> onPacket)
         {
             this.onPacket = onPacket;
             this.listener.Prefixes.Add(prefix);
             this.listener.Start();
             new Thread(this.Receive) { IsBackground = true }.Start();
+        }
+
+        /// <summary>Prints each packet received on the address given, or the default collector's, until stopped.</summary>
+        public static void Main(string[] args)
+        {
+            using var server = new CollectorServer(args.Length > 0 ? args[0] : "http://localhost:5100/", (authorization, packet) => Console.WriteLine($"Authorization: {authorization}\n{packet}"));
+            Thread.Sleep(Timeout.Infinite);
         }
 
         /// <summary>Stops listening.</summary>

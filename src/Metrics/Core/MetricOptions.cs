@@ -5,7 +5,7 @@ namespace Microsoft.Applications.Telemetry.Metrics.Core
     /// <summary>How a metric is aggregated.</summary>
     public class MetricOptions
     {
-        /// <summary>Gets or sets the names of the dimensions the metric is aggregated by; null means all that are logged with it.</summary>
+        /// <summary>Gets or sets the dimensions aggregated by; null means all that are logged.</summary>
         public IList<string> Dimensions { get; set; }
     }
 }
