@@ -84,7 +84,7 @@ namespace Microsoft.Applications.Telemetry.Shared
 
         private void Report(TraceEventType eventType, string message)
         {
-            if (!this.Filter.ShouldTrace(null, null, eventType, 0, message, null, null, null))
+            if (this.Filter?.ShouldTrace(null, null, eventType, 0, message, null, null, null) == false)
             {
                 return;
             }

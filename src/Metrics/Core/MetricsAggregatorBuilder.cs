@@ -42,12 +42,12 @@ namespace Microsoft.Applications.Telemetry.Metrics.Core
             }
         }
 
-        /// <summary>Adds a value; false when its metric has no aggregator.</summary>
+        /// <summary>Adds a value; false when its metric has no aggregator or none is configured yet.</summary>
         internal bool TryAdd(ILogger logger, string name, double value, IDictionary<string, string> dimensions)
         {
             lock (this.metrics)
             {
-                if (!this.metrics.TryGetValue(name, out var options))
+                if (this.timer == null || !this.metrics.TryGetValue(name, out var options))
                 {
                     return false;
                 }
