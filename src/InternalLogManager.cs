@@ -15,10 +15,10 @@ namespace Microsoft.Applications.Telemetry
         internal static Logger ThreadLogger;
 
         /// <summary>Gets the context shared by every logger.</summary>
-        public static SemanticContext SemanticContext { get; } = new SemanticContext();
+        public static SemanticContext SemanticContext { get; } = new();
 
         /// <summary>Gets the process's metrics aggregator builder.</summary>
-        public static MetricsAggregatorBuilder MetricsAggregatorBuilder { get; } = new MetricsAggregatorBuilder();
+        public static MetricsAggregatorBuilder MetricsAggregatorBuilder { get; } = new();
 
         /// <summary>Gets a new logger, now the thread's logger.</summary>
         public static ILogger GetLogger(string tenantToken, string source)

@@ -9,7 +9,7 @@ namespace Microsoft.Applications.Telemetry
     /// <summary>Logger for one tenant token and source, with its own context.</summary>
     internal sealed class Logger(string tenantToken, string source) : ILogger
     {
-        private readonly Dictionary<string, (object Value, PiiType PiiKind)> context = new Dictionary<string, (object Value, PiiType PiiKind)>();
+        private readonly Dictionary<string, (object Value, PiiType PiiKind)> context = new();
 
         /// <summary>Sets a context value that goes on every later record.</summary>
         public void SetContext(string key, object value, PiiType piiKind)

@@ -7,7 +7,7 @@ namespace Microsoft.Applications.Telemetry
     /// <summary>Context values that go on every record of every logger.</summary>
     internal sealed class SemanticContext : ISemanticContext
     {
-        private readonly ConcurrentDictionary<string, string> values = new ConcurrentDictionary<string, string>();
+        private readonly ConcurrentDictionary<string, string> values = new();
 
         /// <summary>Sets a context value.</summary>
         public void SetContext(string key, string value) => this.values[key] = value;

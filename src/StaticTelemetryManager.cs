@@ -11,8 +11,8 @@ namespace Microsoft.Applications.Telemetry
     /// <summary>Holds the process's one telemetry manager.</summary>
     internal static class StaticTelemetryManager
     {
-        private static readonly object Sync = new object();
-        private static readonly TelemetryEvents Events = new TelemetryEvents();
+        private static readonly object Sync = new();
+        private static readonly TelemetryEvents Events = new();
         private static TelemetryManager instance;
         private static TelemetryManagerSettings settings;
 

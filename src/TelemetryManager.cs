@@ -17,14 +17,14 @@ namespace Microsoft.Applications.Telemetry
     internal sealed class TelemetryManager : ITelemetryManager
     {
         private static readonly TimeSpan UploadInterval = TimeSpan.FromSeconds(5);
-        private static readonly HttpClient Client = new HttpClient();
-        private static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions(JsonSerializerDefaults.Web) { Converters = { new JsonStringEnumConverter() } };
+        private static readonly HttpClient Client = new();
+        private static readonly JsonSerializerOptions JsonOptions = new(JsonSerializerDefaults.Web) { Converters = { new JsonStringEnumConverter() } };
         private readonly TelemetryManagerSettings settings;
         private readonly TelemetryManagerEvents events;
         private readonly bool onePacketMode;
-        private readonly object sync = new object();
+        private readonly object sync = new();
         private readonly Timer timer;
-        private List<Record> queue = new List<Record>();
+        private List<Record> queue = new();
 
         /// <summary>Makes a manager; in one-packet mode each record is sent at once and there is no timer.</summary>
         public TelemetryManager(TelemetryManagerSettings settings, TelemetryManagerEvents events, bool onePacketMode = false)

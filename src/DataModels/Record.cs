@@ -20,9 +20,9 @@ namespace Microsoft.Applications.Telemetry.DataModels
         public DateTime Timestamp { get; set; }
 
         /// <summary>Gets or sets the record's properties.</summary>
-        public Dictionary<string, object> Properties { get; set; } = new Dictionary<string, object>();
+        public Dictionary<string, object> Properties { get; set; } = new();
 
         /// <summary>Gets or sets the PII kind of each property that has one.</summary>
-        public Dictionary<string, PiiType> PiiKinds { get; set; } = new Dictionary<string, PiiType>();
+        public Dictionary<string, PiiType> PiiKinds { get; set; } = new();
     }
 }

@@ -7,7 +7,7 @@ namespace Microsoft.Applications.Telemetry.Settings
     public class TelemetryManagerSettings
     {
         /// <summary>The collector used when none is given.</summary>
-        public static readonly Uri DefaultCollectorUri = new Uri("http://localhost:5100/");
+        public static readonly Uri DefaultCollectorUri = new("http://localhost:5100/");
 
         internal TelemetryManagerSettings()
         {

@@ -14,7 +14,7 @@ namespace Microsoft.Applications.Telemetry.Shared
         private readonly TelemetryManager telemetryManager;
         private readonly string traceEventName;
         private readonly bool splitTracesByLevel;
-        private readonly Dictionary<TraceEventType, List<string>> heldTraces = new Dictionary<TraceEventType, List<string>>();
+        private readonly Dictionary<TraceEventType, List<string>> heldTraces = new();
 
         /// <summary>Makes a listener; traces below the level are dropped.</summary>
         protected AriaTraceListenerBase(TelemetryManagerSettingsBuilder settingsBuilder, SourceLevels defaultFilteringLevel, string traceEventName, bool splitTracesByLevel)
@@ -30,16 +30,16 @@ namespace Microsoft.Applications.Telemetry.Shared
         public void SetTraceLevel(SourceLevels level) => this.Filter = new EventTypeFilter(level);
 
         /// <inheritdoc/>
-        public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType, int id, string message) => this.Report(eventType, message);
+        public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType, int id, string message) => this.Report(source, eventType, message);
 
         /// <inheritdoc/>
-        public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType, int id, string format, params object[] args) => this.Report(eventType, args == null ? format : string.Format(format, args));
+        public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType, int id, string format, params object[] args) => this.Report(source, eventType, args == null ? format : string.Format(format, args));
 
         /// <inheritdoc/>
-        public override void Write(string message) => this.Report(TraceEventType.Verbose, message);
+        public override void Write(string message) => this.Report(null, TraceEventType.Verbose, message);
 
         /// <inheritdoc/>
-        public override void WriteLine(string message) => this.Report(TraceEventType.Verbose, message);
+        public override void WriteLine(string message) => this.Report(null, TraceEventType.Verbose, message);
 
         /// <summary>Sends the held traces, a record per level with count and messages, and uploads.</summary>
         public override void Flush()
@@ -82,9 +82,9 @@ namespace Microsoft.Applications.Telemetry.Shared
             return record;
         }
 
-        private void Report(TraceEventType eventType, string message)
+        private void Report(string source, TraceEventType eventType, string message)
         {
-            if (this.Filter?.ShouldTrace(null, null, eventType, 0, message, null, null, null) == false)
+            if (this.Filter?.ShouldTrace(null, source, eventType, 0, message, null, null, null) == false)
             {
                 return;
             }

@@ -10,7 +10,7 @@ namespace Collector
     /// <summary>Receives uploaded JSON packets over HTTP.</summary>
     public sealed class CollectorServer : IDisposable
     {
-        private readonly HttpListener listener = new HttpListener();
+        private readonly HttpListener listener = new();
         private readonly Action<string, string> onPacket;
 
         /// <summary>Starts listening.</summary>

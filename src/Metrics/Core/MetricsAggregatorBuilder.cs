@@ -13,7 +13,7 @@ namespace Microsoft.Applications.Telemetry.Metrics.Core
     /// </summary>
     public class MetricsAggregatorBuilder
     {
-        private readonly Dictionary<string, MetricOptions> metrics = new Dictionary<string, MetricOptions>();
+        private readonly Dictionary<string, MetricOptions> metrics = new();
         private readonly Dictionary<(ILogger Logger, string Key), (Record Record, double[] Stats)> results = new();
         private MetricOptions defaultOptions;
         private Timer timer;
