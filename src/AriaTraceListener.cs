@@ -2,11 +2,6 @@ namespace Microsoft.Applications.Telemetry.Server
 {
     using System;
     using System.Diagnostics;
-    using System.Runtime.ConstrainedExecution;
-    using System.Security.Cryptography;
-    using Microsoft.Applications.Telemetry.Constants;
-    using Microsoft.Applications.Telemetry.DataModels;
-    using Microsoft.Applications.Telemetry.External;
     using Microsoft.Applications.Telemetry.Settings;
     using Microsoft.Applications.Telemetry.Shared;
 

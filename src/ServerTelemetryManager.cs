@@ -3,8 +3,6 @@ namespace Microsoft.Applications.Telemetry.Server
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using System.Runtime.ExceptionServices;
-    using System.Security.Cryptography.X509Certificates;
     using Microsoft.Applications.Telemetry.Constants;
     using Microsoft.Applications.Telemetry.DataModels;
     using Microsoft.Applications.Telemetry.Events;

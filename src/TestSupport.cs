@@ -1,7 +1,5 @@
 namespace Microsoft.Applications.Telemetry.Server
 {
-    using System.Diagnostics.CodeAnalysis;
-
     /// <summary>
     /// Use this to limit dependency to library internal methods, for test support only.
     /// </summary>
