@@ -46,7 +46,7 @@ namespace Microsoft.Applications.Telemetry.Server
             // Library identifiers are merged in before the settings are built. Beacons are set up
             // only after Initialize because SetupBeacons reads the settings of the now-initialized
             // manager.
-            StaticTelemetryManager.Initialize(new TelemetryManagerSettingsBuilder(source, ServerTelemetryManager.GetDefaultAuthenticationSettings(), collectorUri, PrepareAutoIdentifiers(additionalIdentifiers)).Build(), TelemetryManagerType.Carbon);
+            StaticTelemetryManager.Initialize(new TelemetryManagerSettingsBuilder(source, GetDefaultAuthenticationSettings(), collectorUri, PrepareAutoIdentifiers(additionalIdentifiers)).Build(), TelemetryManagerType.Carbon);
             SetupBeacons();
         }
 
@@ -65,7 +65,7 @@ namespace Microsoft.Applications.Telemetry.Server
             Dictionary<string, string> additionalIdentifiers = null)
         {
             // Same order as the overload above; only the tenant token is added to the builder.
-            StaticTelemetryManager.Initialize(new TelemetryManagerSettingsBuilder(source, tenantToken, ServerTelemetryManager.GetDefaultAuthenticationSettings(), collectorUri, PrepareAutoIdentifiers(additionalIdentifiers)).Build(), TelemetryManagerType.Carbon);
+            StaticTelemetryManager.Initialize(new TelemetryManagerSettingsBuilder(source, tenantToken, GetDefaultAuthenticationSettings(), collectorUri, PrepareAutoIdentifiers(additionalIdentifiers)).Build(), TelemetryManagerType.Carbon);
             SetupBeacons();
         }
 
